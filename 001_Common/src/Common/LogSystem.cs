@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+
+namespace Common
+{
+    public class LogSystem
+    {
+        /// <summary>
+        /// Null until Init runs, so Init must be called before LogBegin or LogMessage.
+        /// </summary>
+        private static string logFilePath;
+        private static object staticSyncRoot;
+
+        static LogSystem()
+        {
+            logFilePath = null;
+            staticSyncRoot = new object();
+        }
+
+        /// <summary>
+        /// Path "C:\Tools" gives "C:\Tools\tmpMP\Log\OdinManualPatch.log". Creates the folder and
+        /// returns true whenever no exception is thrown.
+        /// </summary>
+        public static bool Init(string path)
+        {
+            logFilePath = path + "\\tmpMP\\Log\\OdinManualPatch.log";
+            string path0 = Path.GetDirectoryName(logFilePath);
+            if (!Directory.Exists(path0))
+            {
+                Directory.CreateDirectory(path0);
+            }
+            return true;
+        }
+        /// <summary>
+        /// Starts a fresh log for this run by removing any old file and writing a header.
+        /// </summary>
+        public static void LogBegin()
+        {
+            lock (staticSyncRoot)
+            {
+                FileStream fs = null;
+                StreamWriter sw = null;
+                try
+                {
+                    if (File.Exists(logFilePath))
+                    {
+                        //特殊属性文件，不允许删除
+                        File.SetAttributes(logFilePath, FileAttributes.Normal);
+                        File.Delete(logFilePath);
+                    }
+                    fs = new FileStream(logFilePath, FileMode.Create, FileAccess.Write, FileShare.Write);
+                    sw = new StreamWriter(fs);
+                    sw.BaseStream.Seek(0, SeekOrigin.End);
+                    sw.WriteLine("-------------------------------------------------------");
+                    sw.WriteLine("OdinRepair Log System " + DateTime.Now.ToString());
+                    sw.WriteLine("-------------------------------------------------------");
+                }
+                finally
+                {
+                    sw.Close();
+                    fs.Close();
+                }
+            }
+        }
+
+        public static void LogMessage(string strError)
+        {
+            // Shares one lock with LogBegin, so writes from different threads in this process
+            // never interleave.
+            lock (staticSyncRoot)
+            {
+                FileStream fs = null;
+                StreamWriter sw = null;
+                try
+                {
+                    OMPCommon.CreateFileFolder(logFilePath);
+                    // OpenOrCreate plus the seek to the end appends. The folder is recreated first
+                    // in case it was removed after Init.
+                    fs = new FileStream(logFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Write);
+                    sw = new StreamWriter(fs);
+                    sw.BaseStream.Seek(0, SeekOrigin.End);
+                    sw.WriteLine(strError);
+                }
+                finally
+                {
+                    sw.Close();
+                    fs.Close();
+                }
+            }
+        }
+    }
+}
