@@ -15,8 +15,8 @@ namespace OdinRepair
             this.comboBoxVersions = new System.Windows.Forms.ComboBox();
             this.checkBoxSelectVersionEnable = new global::OdinRepair.Common.Controls.CSTCheckBox(this.components);
             this.colorProgressBar_Repairz = new global::ColorProgressBar.ColorProgressBar();
-            this.cstButton_Repair = new global::OdinRepair.Common.Controls.CSTButton();
-            this.cstButtonCancel = new global::OdinRepair.Common.Controls.CSTButton();
+            this.cstButton_Repair = new global::OdinManualPatch.Controls.CSTButton();
+            this.cstButtonCancel = new global::OdinManualPatch.Controls.CSTButton();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox_Logo)).BeginInit();
             this.SuspendLayout();
             // 
@@ -167,8 +167,8 @@ namespace OdinRepair
 
         private System.Windows.Forms.PictureBox pictureBox_Logo;
         private System.Windows.Forms.Label label_RepairText;
-        private global::OdinRepair.Common.Controls.CSTButton cstButtonCancel;
-        private global::OdinRepair.Common.Controls.CSTButton cstButton_Repair;
+        private global::OdinManualPatch.Controls.CSTButton cstButtonCancel;
+        private global::OdinManualPatch.Controls.CSTButton cstButton_Repair;
         private global::ColorProgressBar.ColorProgressBar colorProgressBar_Repairz;
         private System.Windows.Forms.Label label_repairVersion;
         private System.Windows.Forms.ComboBox comboBoxVersions;

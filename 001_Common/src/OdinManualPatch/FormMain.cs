@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using OdinManualPatch.Controls;
+using OdinRepair.Common;
 using Common;
 
 namespace OdinManualPatch
