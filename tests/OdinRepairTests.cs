@@ -82,4 +82,113 @@ public class OdinRepairTests : IDisposable
         Assert.NotNull(Control<CheckBox>("checkBoxSelectVersionEnable").GetType().GetProperty("ImageNormalChecked").GetValue(Control<CheckBox>("checkBoxSelectVersionEnable")));
         Assert.True(File.Exists(Path.Combine(Application.StartupPath, "repair", "Log", "OdinRepair.log")));
     }
+
+    [Fact]
+    public void Start_LocalVersionTheServerLacks_DisablesRepair()
+    {
+        Start("0.9.0.0");
+
+        Assert.Equal("未能检测到正确的本地版本号!", Status);
+        Assert.Equal(Color.Red, Control<Label>("label_RepairText").ForeColor);
+        Assert.False(Control<Button>("cstButton_Repair").Enabled);
+    }
+
+    [Fact]
+    public void Repair_DownloadsTheChangedAndTheMissingFileOnly()
+    {
+        Ui.Write(game, "a.txt", "changed");
+        Start("1.0.0.1");
+
+        Repair();
+
+        Assert.Equal("alpha", File.ReadAllText(Path.Combine(game, "a.txt")));
+        Assert.Equal("beta", File.ReadAllText(Path.Combine(game, "sub", "b.txt")));
+        Assert.Equal(0, server.Count("1.0.0.1/c.txt"));
+        Assert.Equal(1, server.Count("1.0.0.1/a.txt"));
+        Assert.False(Directory.Exists(Path.Combine(game, "repair")));
+        Assert.Equal("1.0.0.1", new IniFile(game + "\\version.xml").IniReadValue("ClientVersion", "Version"));
+    }
+
+    [Fact]
+    public void Repair_ToAChosenVersion_WritesItIntoVersionXml()
+    {
+        Start("1.0.0.1");
+        CheckBox choose = Control<CheckBox>("checkBoxSelectVersionEnable");
+        choose.Checked = true;
+        Assert.True(Control<ComboBox>("comboBoxVersions").Enabled);
+        Control<ComboBox>("comboBoxVersions").SelectedItem = "1.0.0.2";
+
+        Repair();
+
+        Assert.Equal("alpha 2", File.ReadAllText(Path.Combine(game, "a.txt")));
+        Assert.Equal("beta 2", File.ReadAllText(Path.Combine(game, "sub", "b.txt")));
+        Assert.Equal("1.0.0.2", new IniFile(game + "\\version.xml").IniReadValue("ClientVersion", "Version"));
+    }
+
+    [Fact]
+    public void Errors_EndInTheErrorDialog()
+    {
+        // A file the server lacks.
+        server.Overrides["1.0.0.1/sub/b.txt"] = null;
+        Start("1.0.0.1");
+        Control<Button>("cstButton_Repair").PerformClick();
+        Assert.True(Ui.PumpUntil(() => form.IsDisposed), Status);
+        Assert.Contains(Ui.Dialogs, d => d.Contains("1.0.0.1/sub/b.txt"));
+
+        // A downloaded file whose MD5 does not match is downloaded once more.
+        server.Overrides.Clear();
+        server.Overrides["1.0.0.1/a.txt"] = new byte[] { 1, 2, 3 };
+        Ui.Write(game, "a.txt", "changed");
+        server.Requests.Clear();
+        Ui.CloseDialogs();
+        Start("1.0.0.1");
+        Control<Button>("cstButton_Repair").PerformClick();
+        Assert.True(Ui.PumpUntil(() => form.IsDisposed), Status);
+        Assert.True(2 == server.Count("1.0.0.1/a.txt"), string.Join(",", server.Requests));
+        Assert.Contains(Ui.Dialogs, d => d.Contains("下载失败!"));
+
+        // A listed path that leaves the game folder.
+        server.Overrides.Clear();
+        server.Overrides["1.0.0.1/PFI.odin"] = Pfi("..\\", "evil.txt");
+        Ui.CloseDialogs();
+        Start("1.0.0.1");
+        Control<Button>("cstButton_Repair").PerformClick();
+        Assert.True(Ui.PumpUntil(() => form.IsDisposed), Status);
+        Assert.Contains(Ui.Dialogs, d => d.Contains("PFI 文件错误!"));
+        Assert.Equal(0, server.Count("1.0.0.1/../evil.txt"));
+
+        // No config file.
+        File.Delete(Path.Combine(game, "OdinRepairConfig.xml"));
+        Ui.CloseDialogs();
+        Start("1.0.0.1");
+        Assert.True(form.IsDisposed);
+        Assert.Contains(Ui.Dialogs, d => d.Contains("读取配置文件失败!"));
+    }
+
+    private static byte[] Pfi(string path, string name)
+    {
+        MemoryStream ms = new MemoryStream();
+        using (BinaryWriter bw = new BinaryWriter(ms))
+        {
+            bw.Write("PFI");
+            bw.Write("1.0.0.1");
+            bw.Write(1);
+            foreach (string s in new[] { name, path, "00000000000000000000000000000000", "", "" })
+                bw.Write(s);
+        }
+        return ms.ToArray();
+    }
+
+    [Fact]
+    public void Cancel_ClosesAndDraggingMovesTheWindow()
+    {
+        Start("1.0.0.1");
+        int left = form.Left;
+        Ui.Raise(form, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+        Ui.Raise(form, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 30, 10, 0));
+        Assert.Equal(left + 20, form.Left);
+
+        Control<Button>("cstButtonCancel").PerformClick();
+        Assert.True(form.IsDisposed);
+    }
 }

@@ -166,8 +166,8 @@ namespace OdinRepair
             ed.SetErrorMessage(t1, t2, false);
             ed.ShowDialog();
 
-            WaitEvent.Set();
             appQuit = true;
+            WaitEvent.Set();
             CloseApp();
         }
 
