@@ -195,7 +195,6 @@ namespace OdinManualPatch
             // 
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.AutoValidate = System.Windows.Forms.AutoValidate.Disable;
-            this.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
             this.ClientSize = new System.Drawing.Size(398, 451);
             this.ControlBox = false;
             this.Controls.Add(this.label_InstallPercent);
@@ -698,7 +697,7 @@ namespace OdinManualPatch
             foreach(string f in list)
             {
                 //文件
-                path = f.Substring(patchDir.Length);
+                path = f.Substring(patchDir.Length).TrimStart('/').Replace('/', '\\');
                 if(path.ToLower().EndsWith("pfi.odin"))
                 {//PFI Flag file.
                     continue;
@@ -1113,7 +1112,7 @@ namespace OdinManualPatch
                 return false;
 
             //删除操作在文件替换的时候已经直接完成了.这里删除之前记录的需要在该版本删除的文件名
-            string deleteFile = decomDir + "Deletes.odin";
+            string deleteFile = decomDir + "\\Deletes.odin";
             if (File.Exists(deleteFile))
             {
                 //删除文件
@@ -1133,14 +1132,14 @@ namespace OdinManualPatch
                     for (int i = 0; i < dirCount; i++)
                     {
                         string dir = br.ReadString();
-                        OMPCommon.DeleteFolders(OMPCommon.RootPath + "\\" + dir, false);
+                        OMPCommon.DeleteFolders(installPath + "\\" + dir, false);
                     }
 
                     int fileCount = br.ReadInt32();
                     for (int i = 0; i < fileCount; i++)
                     {
                         string fileName = br.ReadString();
-                        OMPCommon.DeleteFile(OMPCommon.RootPath + "\\" + fileName);
+                        OMPCommon.DeleteFile(installPath + "\\" + fileName);
                     }
                 }
                 catch (Exception e)
