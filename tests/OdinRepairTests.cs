@@ -65,7 +65,9 @@ public class OdinRepairTests : IDisposable
     private void Repair()
     {
         Control<Button>("cstButton_Repair").PerformClick();
-        Assert.True(Ui.PumpUntil(() => form.IsDisposed || Status == "修复完成!"), Status);
+        // repairDone is set last, after "修复完成!", the removal of repair\ and the version.xml write.
+        Assert.True(Ui.PumpUntil(() => form.IsDisposed || Ui.Get<bool>(form, "repairDone")), Status);
+        Assert.Equal("修复完成!", Status);
     }
 
     [Fact]
@@ -144,7 +146,7 @@ public class OdinRepairTests : IDisposable
         Start("1.0.0.1");
         Control<Button>("cstButton_Repair").PerformClick();
         Assert.True(Ui.PumpUntil(() => form.IsDisposed), Status);
-        Assert.True(2 == server.Count("1.0.0.1/a.txt"), string.Join(",", server.Requests));
+        Assert.True(2 == server.Count("1.0.0.1/a.txt"), string.Join(",", server.Requests) + " | " + string.Join(" / ", Ui.Dialogs));
         Assert.Contains(Ui.Dialogs, d => d.Contains("下载失败!"));
 
         // A listed path that leaves the game folder.
@@ -156,6 +158,13 @@ public class OdinRepairTests : IDisposable
         Assert.True(Ui.PumpUntil(() => form.IsDisposed), Status);
         Assert.Contains(Ui.Dialogs, d => d.Contains("PFI 文件错误!"));
         Assert.Equal(0, server.Count("1.0.0.1/../evil.txt"));
+
+        // A config without the server's URIs.
+        Ui.Write(game, "OdinRepairConfig.xml", "[Repair]\r\n");
+        Ui.CloseDialogs();
+        Start("1.0.0.1");
+        Assert.True(Ui.PumpUntil(() => form.IsDisposed));
+        Assert.Contains(Ui.Dialogs, d => d.Contains("not find the ServerURI!"));
 
         // No config file.
         File.Delete(Path.Combine(game, "OdinRepairConfig.xml"));

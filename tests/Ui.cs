@@ -7,6 +7,9 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
+// The programs keep their state in statics (root folders, logs), and the dialog closer is shared.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// Drives the programs' forms on the test's thread: pumps their messages, reads their private
 /// controls, and closes every modal dialog they open (noting its text), as a user would.
