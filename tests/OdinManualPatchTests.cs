@@ -80,7 +80,7 @@ public class OdinManualPatchTests : IDisposable
         Assert.Equal(game, Control<TextBox>("textBox_GamePath").Text);
         Assert.Equal("修复了若干问题", Control<RichTextBox>("richTextBox_fixText").Text);
         Assert.True(Control<Button>("cstButton_Confirm").Enabled);
-        Assert.Equal(2 * 3, Ui.Get<Control>(form, "colorProgressBar_MainProgressBar").GetType().GetProperty("Maximum").GetValue(Ui.Field(form, "colorProgressBar_MainProgressBar")));
+        Assert.Equal(2 * 3, Control<ColorProgressBar.ColorProgressBar>("colorProgressBar_MainProgressBar").Maximum);
         Assert.NotNull(form.Region);
         Assert.Equal(new System.Drawing.Size(398, 451), form.BackgroundImage.Size);
         Assert.True(File.Exists(Path.Combine(patchDir, "tmpMP", "Log", "OdinManualPatch.log")));

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using OR::OdinRepair;
 using OR::OdinRepair.Common;
+using OR::OdinRepair.Common.Controls;
 using Xunit;
 
 /// <summary>
@@ -81,7 +82,7 @@ public class OdinRepairTests : IDisposable
         Assert.True(Control<Button>("cstButton_Repair").Enabled);
         Assert.Equal(new Size(398, 281), form.BackgroundImage.Size);
         Assert.NotNull(form.Region);
-        Assert.NotNull(Control<CheckBox>("checkBoxSelectVersionEnable").GetType().GetProperty("ImageNormalChecked").GetValue(Control<CheckBox>("checkBoxSelectVersionEnable")));
+        Assert.NotNull(Control<CSTCheckBox>("checkBoxSelectVersionEnable").ImageNormalChecked);
         Assert.True(File.Exists(Path.Combine(Application.StartupPath, "repair", "Log", "OdinRepair.log")));
     }
 
@@ -107,6 +108,7 @@ public class OdinRepairTests : IDisposable
         Assert.Equal("beta", File.ReadAllText(Path.Combine(game, "sub", "b.txt")));
         Assert.Equal(0, server.Count("1.0.0.1/c.txt"));
         Assert.Equal(1, server.Count("1.0.0.1/a.txt"));
+        Assert.Equal(3, Control<ColorProgressBar.ColorProgressBar>("colorProgressBar_Repairz").Value);
         Assert.False(Directory.Exists(Path.Combine(game, "repair")));
         Assert.Equal("1.0.0.1", new IniFile(game + "\\version.xml").IniReadValue("ClientVersion", "Version"));
     }
