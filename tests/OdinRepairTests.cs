@@ -40,6 +40,10 @@ public class OdinRepairTests : IDisposable
         server.Dispose();
         Directory.Delete(serverRoot, true);
         Directory.Delete(game, true);
+        // The log goes beside the test host, which Application.ExecutablePath names.
+        string log = Path.Combine(Application.StartupPath, "repair");
+        if (Directory.Exists(log))
+            Directory.Delete(log, true);
     }
 
     private T Control<T>(string name)
