@@ -59,8 +59,7 @@ public class OdinRepairTests : IDisposable
     /// <summary>Starts the program in the game folder and waits for the version list.</summary>
     private void Start(string localVersion)
     {
-        if (localVersion != null)
-            Ui.Write(game, "version.xml", "[ClientVersion]\r\nVersion=" + localVersion + "\r\n");
+        Ui.Write(game, "version.xml", "[ClientVersion]\r\nVersion=" + localVersion + "\r\n");
         form = new Form_OdinRepair();
         OdinRepairGlobal.RootPath = game;
         form.Show();
