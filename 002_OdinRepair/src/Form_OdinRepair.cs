@@ -97,6 +97,12 @@ namespace OdinRepair
 
         private void downloader_EvnDownloadFinished(int iFileID)
         {
+            if (InvokeRequired)
+            {
+                RunOnFormThread(() => downloader_EvnDownloadFinished(iFileID));
+                return;
+            }
+
             bool isError = false;
 
             if (System.IO.File.Exists(currIf.localFileName))
@@ -152,6 +158,12 @@ namespace OdinRepair
 
         private void downloader_EvnDownloadError(int id, string message)
         {
+            if (InvokeRequired)
+            {
+                RunOnFormThread(() => downloader_EvnDownloadError(id, message));
+                return;
+            }
+
             Error("下载文件失败!", "下载文件失败 :" + message);
         }
 
@@ -173,7 +185,30 @@ namespace OdinRepair
 
         private void SetCurrentStatusText(string strStatusText)
         {
+            if (InvokeRequired)
+            {
+                RunOnFormThread(() => SetCurrentStatusText(strStatusText));
+                return;
+            }
+
             label_RepairText.Text = strStatusText;
+        }
+
+        /// <summary>
+        /// Runs the call on the form's thread and waits for it. Once the form is closed the call is
+        /// dropped, and the repair thread is let go so that it stops.
+        /// </summary>
+        private void RunOnFormThread(OdinRepairGlobal.Del call)
+        {
+            try
+            {
+                Invoke(call);
+            }
+            catch (InvalidOperationException) when (IsDisposed)
+            {
+                appQuit = true;
+                WaitEvent.Set();
+            }
         }
 
         private void cstButtonCancel_Click(object sender, System.EventArgs e)
@@ -219,6 +254,12 @@ namespace OdinRepair
 
         private void PFI_downloader_EvnDownloadFinished(int iFileID)
         {
+            if (InvokeRequired)
+            {
+                RunOnFormThread(() => PFI_downloader_EvnDownloadFinished(iFileID));
+                return;
+            }
+
             RefreshVersionFilesCheckCode();
 
             threadRepair = new Thread(new ThreadStart(RepairVersion));
@@ -313,7 +354,7 @@ namespace OdinRepair
 
         private void PFI_downloader_EvnDownloadError(int id, string message)
         {
-            this.Invoke(new OdinRepairGlobal.Del(() =>
+            RunOnFormThread(new OdinRepairGlobal.Del(() =>
                 {
                     ErrorDialog ed = new ErrorDialog();
                     ed.SetErrorMessage("下载失败!", message, false);
@@ -407,6 +448,12 @@ namespace OdinRepair
 
         private void VersionList_downloader_EvnDownloadFinished(int iFileID)
         {
+            if (InvokeRequired)
+            {
+                RunOnFormThread(() => VersionList_downloader_EvnDownloadFinished(iFileID));
+                return;
+            }
+
             if (System.IO.File.Exists(versionListLocal))
             {
                 comboBoxVersions.Items.Clear();
@@ -455,6 +502,12 @@ namespace OdinRepair
 
         private void VersionList_downloader_EvnDownloadError(int id, string message)
         {
+            if (InvokeRequired)
+            {
+                RunOnFormThread(() => VersionList_downloader_EvnDownloadError(id, message));
+                return;
+            }
+
             Error("下载失败!", "下载版本列表文件失败:" + message);
         }
 
@@ -490,11 +543,14 @@ namespace OdinRepair
 
                     if (currIf == null)
                     {
-                        label_RepairText.Text = "修复完成!";
+                        SetCurrentStatusText("修复完成!");
                         OdinRepairGlobal.DeleteFolders(OdinRepairGlobal.TempPath);
-                        comboBoxVersions.Enabled = true;
-                        checkBoxSelectVersionEnable.Enabled = true;
-                        cstButton_Repair.Enabled = true;
+                        RunOnFormThread(() =>
+                        {
+                            comboBoxVersions.Enabled = true;
+                            checkBoxSelectVersionEnable.Enabled = true;
+                            cstButton_Repair.Enabled = true;
+                        });
 
 
                         if (localVersion.CompareTo(repairVersion) != 0)
@@ -521,7 +577,7 @@ namespace OdinRepair
                         && !localFile.ToUpper().EndsWith("ODINSYSINFO.INI")
                        )
                     {
-                        label_RepairText.Text = "检测文件: " + currIf.name;
+                        SetCurrentStatusText("检测文件: " + currIf.name);
                         if (!System.IO.File.Exists(localFile))
                         {
                             isNeedReDownload = true;
@@ -542,7 +598,7 @@ namespace OdinRepair
                     }
                     if (isNeedReDownload)
                     {
-                        label_RepairText.Text = "正在修复文件: " + currIf.name;
+                        SetCurrentStatusText("正在修复文件: " + currIf.name);
                         OdinRepairGlobal.reDownloadCount = 0;
                         OdinRepairGlobal.CreateFileFolder(OdinRepairGlobal.TempPath + path);
                         downloader.DownloadFile(currIf.fileURI, OdinRepairGlobal.TempPath + path, -1);
@@ -550,7 +606,7 @@ namespace OdinRepair
                     }
                     else
                     {
-                        colorProgressBar_Repairz.Value += 1;
+                        RunOnFormThread(() => colorProgressBar_Repairz.Value += 1);
                         currIf.checkDone = true;
                     }
                 }
