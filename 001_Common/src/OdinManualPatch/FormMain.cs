@@ -377,22 +377,46 @@ namespace OdinManualPatch
 
         private void InstallPatch()
         {
-            this.label_statusText.ForeColor = Color.Gold;
-            this.label_statusText.Text = "正在安装请稍后...";
+            OnFormThread(delegate
+            {
+                this.label_statusText.ForeColor = Color.Gold;
+                this.label_statusText.Text = "正在安装请稍后...";
+            });
 
             if (this.Install() == true)
             {
-                this.label_statusText.ForeColor = Color.DarkGreen;
-                this.label_statusText.Text = "补丁安装成功! 可以点击确定按钮启动游戏。";
-                this.InstallPatchSuccessful = true;
-                
-                this.cstButton_Confirm.Enabled = true;
+                OnFormThread(delegate
+                {
+                    this.label_statusText.ForeColor = Color.DarkGreen;
+                    this.label_statusText.Text = "补丁安装成功! 可以点击确定按钮启动游戏。";
+                    this.InstallPatchSuccessful = true;
+
+                    this.cstButton_Confirm.Enabled = true;
+                });
                 return;
             }
 
-            this.label_statusText.ForeColor = Color.DarkRed;
-            this.label_statusText.Text = "补丁安装失败!";
-            this.InstallPatchSuccessful = false;
+            OnFormThread(delegate
+            {
+                this.label_statusText.ForeColor = Color.DarkRed;
+                this.label_statusText.Text = "补丁安装失败!";
+                this.InstallPatchSuccessful = false;
+            });
+        }
+
+        /// <summary>
+        /// Runs the call on the form's thread and waits for it. Once the form is closed the call is
+        /// dropped and the install goes on.
+        /// </summary>
+        private void OnFormThread(MethodInvoker call)
+        {
+            try
+            {
+                Invoke(call);
+            }
+            catch (InvalidOperationException) when (IsDisposed)
+            {
+            }
         }
 
         private void SplitSelf()
@@ -744,6 +768,12 @@ namespace OdinManualPatch
 
         private void InstallUpdate(int iCount)
         {
+            if (InvokeRequired)
+            {
+                OnFormThread(delegate { InstallUpdate(iCount); });
+                return;
+            }
+
             if (iCount > colorProgressBar_MainProgressBar.Maximum)
                 iCount = colorProgressBar_MainProgressBar.Maximum;
 
@@ -1265,8 +1295,11 @@ namespace OdinManualPatch
                 return false;
             }
 
-            this.colorProgressBar_MainProgressBar.Value = this.colorProgressBar_MainProgressBar.Maximum;
-            this.label_InstallPercent.Text = "100%";
+            OnFormThread(delegate
+            {
+                this.colorProgressBar_MainProgressBar.Value = this.colorProgressBar_MainProgressBar.Maximum;
+                this.label_InstallPercent.Text = "100%";
+            });
 
             return true;
         }
