@@ -82,7 +82,7 @@ namespace SevenZip
         }
     }
 
-    public class SevenZipExtractor : SevenZipBase
+    public class SevenZipExtractor : SevenZipBase, IDisposable
     {
         private readonly string archiveFileName;
 
@@ -123,6 +123,11 @@ namespace SevenZip
                 }
             }
             ExtractionFinished?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>The archive is open only inside ExtractArchive, so nothing is left to release.</summary>
+        public void Dispose()
+        {
         }
     }
 }

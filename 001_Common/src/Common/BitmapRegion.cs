@@ -47,6 +47,7 @@ namespace Common
                 GraphicsPath gp = CalculateControlGraphicsPath(bitmap);
                 // Only the non-mask pixels stay visible and receive mouse input.
                 f.Region = new Region(gp); 
+                gp.Dispose();
             }
             else if (control is Button)
             {
@@ -58,6 +59,7 @@ namespace Common
                 // 作图
                 GraphicsPath gp = CalculateControlGraphicsPath(bitmap);
                 f.Region = new Region(gp);
+                gp.Dispose();
             }
         }
 

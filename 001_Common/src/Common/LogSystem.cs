@@ -57,8 +57,10 @@ namespace Common
                 }
                 finally
                 {
-                    sw.Close();
-                    fs.Close();
+                    if (sw != null)
+                        sw.Close();
+                    if (fs != null)
+                        fs.Close();
                 }
             }
         }
@@ -73,7 +75,8 @@ namespace Common
                 StreamWriter sw = null;
                 try
                 {
-                    OMPCommon.CreateFileFolder(logFilePath);
+                    // Not through OMPCommon.CreateFileFolder, whose failure is logged here again.
+                    Directory.CreateDirectory(Path.GetDirectoryName(logFilePath));
                     // OpenOrCreate plus the seek to the end appends. The folder is recreated first
                     // in case it was removed after Init.
                     fs = new FileStream(logFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Write);
@@ -83,8 +86,10 @@ namespace Common
                 }
                 finally
                 {
-                    sw.Close();
-                    fs.Close();
+                    if (sw != null)
+                        sw.Close();
+                    if (fs != null)
+                        fs.Close();
                 }
             }
         }

@@ -117,12 +117,12 @@ namespace Common
 					Directory.Delete(strPath, true);
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				LogSystem.LogMessage("删除目录失败! ->[" + strPath + "] -<" + ex.Message + ">-");
+				return false;
 			}
 
-			// Errors are swallowed and not logged, so true only means the folder existed at the
-			// start.
 			return true;
 		}
 

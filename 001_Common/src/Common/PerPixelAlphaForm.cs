@@ -69,9 +69,12 @@ namespace Common
 		}
 		protected override void OnBackgroundImageChanged(EventArgs e)
 		{
-			// Any new background image goes through SetBitmap. The Bitmap copy is 32bpp ARGB, so
-			// it passes the format check.
-			SetBitmap(new Bitmap(BackgroundImage), 255);
+			// Any new background image goes through SetBitmap; clearing it (null) draws nothing.
+			// The Bitmap copy is 32bpp ARGB, so it passes the format check, and SetBitmap keeps no
+			// reference to it.
+			if (BackgroundImage != null)
+				using (Bitmap bitmap = new Bitmap(BackgroundImage))
+					SetBitmap(bitmap, 255);
 			base.OnBackgroundImageChanged (e);
 		}
 		

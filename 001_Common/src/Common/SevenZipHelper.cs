@@ -161,7 +161,14 @@ namespace Common
             SZExtor.FileExtractionFinished += new EventHandler<FileInfoEventArgs>(SZExtor_FileExtractionFinished);
             SZExtor.ExtractionFinished += new EventHandler(SZExtor_ExtractionFinished);
 
-            SZExtor.ExtractArchive(targetDir);
+            try
+            {
+                SZExtor.ExtractArchive(targetDir);
+            }
+            finally
+            {
+                SZExtor.Dispose();
+            }
             SZExtor = null;
 
             if (HostAction != null)
