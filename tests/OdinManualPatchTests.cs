@@ -84,6 +84,26 @@ public class OdinManualPatchTests : IDisposable
         Assert.NotNull(form.Region);
         Assert.Equal(new System.Drawing.Size(398, 451), form.BackgroundImage.Size);
         Assert.True(File.Exists(Path.Combine(patchDir, "tmpMP", "Log", "OdinManualPatch.log")));
+
+        // A button squeezed to nothing still rebuilds its frames (Mono reports a failure there
+        // as a thread exception).
+        Exception thrown = null;
+        System.Threading.ThreadExceptionEventHandler note = (s, e) => thrown = e.Exception;
+        Application.ThreadException += note;
+        Control<Button>("cstButton_Confirm").Width = 0;
+        Application.ThreadException -= note;
+        Assert.Null(thrown);
+    }
+
+    [Fact]
+    public void Log_FolderThatCannotBeMade_ThrowsItsError()
+    {
+        OMP::Common.OMPCommon.Init();
+        string logDir = Path.Combine(patchDir, "tmpMP", "Log");
+        Directory.Delete(logDir, true);
+        File.WriteAllText(logDir, "");
+
+        Assert.Throws<IOException>(() => OMP::Common.LogSystem.LogMessage("x"));
     }
 
     [Fact]
@@ -251,10 +271,11 @@ public class OdinManualPatchTests : IDisposable
         Assert.Equal("old", File.ReadAllText(Path.Combine(game, "a.txt")));
         Assert.Contains("Version=1.0.0.1", File.ReadAllText(Path.Combine(game, "version.xml")));
 
-        form.Dispose();
+        // Retyping the folder enables 确定 again for a second try.
         File.Delete(Path.Combine(patchDir, "OdinPatch.xml"));
         Ui.CloseDialogs();
-        Start("1.0.0.1");
+        Control<TextBox>("textBox_GamePath").Text = "";
+        Control<TextBox>("textBox_GamePath").Text = game;
 
         Install();
 

@@ -1324,7 +1324,12 @@ namespace OdinManualPatch
             if (!InstallPatchSuccessful)
             {
                 this.cstButton_Confirm.Enabled = false;
-                threadInstall.Start();
+                // A thread runs only once, so a retry after a failed install needs a new one.
+                if (!threadInstall.IsAlive)
+                {
+                    threadInstall = new Thread(new System.Threading.ThreadStart(InstallPatch));
+                    threadInstall.Start();
+                }
             }
             else
             {

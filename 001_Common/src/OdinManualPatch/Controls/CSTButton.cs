@@ -32,6 +32,7 @@ namespace OdinManualPatch.Controls
         private Bitmap currentImage;        //当前图片
         private Color backColor;            //控件背景颜色
         private Button imageButton;         //图片效果
+        private Bitmap grayImage;           //disabled copy of currentImage, replaced on each paint
         private System.ComponentModel.IContainer components;
 
         /// <summary>
@@ -277,9 +278,9 @@ namespace OdinManualPatch.Controls
         private Image CreateBackgroundFrame(bool bPressed, bool bHovered, bool bEnabled)
         {
             Rectangle rect = ClientRectangle;
-            // Negative sizes clamp to 1 pixel.
-            rect.Width = (rect.Width < 0) ? 1 : rect.Width;
-            rect.Height = (rect.Height < 0) ? 1 : rect.Height;
+            // Zero and negative sizes clamp to 1 pixel, since a Bitmap needs both above 0.
+            rect.Width = (rect.Width <= 0) ? 1 : rect.Width;
+            rect.Height = (rect.Height <= 0) ? 1 : rect.Height;
             Image image = new Bitmap(rect.Width, rect.Height);
             using (Graphics g = Graphics.FromImage(image))
             {
@@ -363,11 +364,15 @@ namespace OdinManualPatch.Controls
                     ImageAttributes attr = new ImageAttributes();
                     attr.ClearColorKey();
                     attr.SetColorMatrix(newColorMatrix);
-                    imageButton.Image = new Bitmap(currentImage.Width, currentImage.Height);
+                    if (grayImage != null)
+                        grayImage.Dispose();
+                    grayImage = new Bitmap(currentImage.Width, currentImage.Height);
+                    imageButton.Image = grayImage;
                     using (Graphics g = Graphics.FromImage(imageButton.Image))
                     {
                         g.DrawImage(currentImage, new Rectangle(0, 0, imageSize.Width, imageSize.Height), 0, 0, imageSize.Width, imageSize.Height, GraphicsUnit.Pixel, attr);
                     }
+                    attr.Dispose();
                 }
             }
             imageButton.ImageAlign = ImageAlign;
@@ -413,6 +418,15 @@ namespace OdinManualPatch.Controls
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                // The hidden button goes with its host control.
+                DestroyFrames();
+                if (imageButton != null)
+                    imageButton.Parent.Dispose();
+                if (grayImage != null)
+                    grayImage.Dispose();
             }
             base.Dispose(disposing);
         }
