@@ -216,6 +216,7 @@ namespace OdinRepair
             if (null != threadRepair)
             {
                 appQuit = true;
+                WaitEvent.Set();
             }
             CloseApp();
         }
@@ -286,6 +287,8 @@ namespace OdinRepair
                     colorProgressBar_Repairz.Minimum = 0;
                     colorProgressBar_Repairz.Maximum = nFileCount;
                     colorProgressBar_Repairz.Value = 0;
+                    // Entries of an earlier repair are marked done, so each repair starts afresh.
+                    arrayHtblFileInfos.Clear();
 
                     for (int i = 0; i < nFileCount; i++)
                     {
@@ -321,7 +324,7 @@ namespace OdinRepair
                 }
                 else
                 {
-                    return;
+                    throw new System.IO.InvalidDataException("Invalid PFI file head: [" + flag + "]");
                 }
             }
             catch (Exception ex)
@@ -396,16 +399,19 @@ namespace OdinRepair
             catch (System.Exception ex)
             {
                 Error("错误", "Read OdinLauncher config file error! [" + configFile + "] [" + ex.Message + "]");
+                return;
             }
 
             if (string.IsNullOrEmpty(repairServerURI))
             {
                 Error("错误", "Error OdinLauncher config file! not find the ServerURI!");
+                return;
             }
 
             if (string.IsNullOrEmpty(versionListURI))
             {
                 Error("错误", "Error OdinLauncher config file! not find the VersionListURI!");
+                return;
             }
 
             //////////////////////////////////////////////////////////////////////////
@@ -469,19 +475,20 @@ namespace OdinRepair
                     int seletedV = -1;
                     while (node != null)
                     {
-                        string ver = node.Attributes.GetNamedItem("ID").Value;
+                        // Only Version elements fill the list, so only they count for the index.
                         if (node.Name.CompareTo("Version") == 0)
                         {
+                            string ver = node.Attributes.GetNamedItem("ID").Value;
                             comboBoxVersions.Items.Add(ver);
-                        }
 
-                        if (ver.CompareTo(localVersion) == 0)
-                        {
-                            seletedV = index;
+                            if (ver.CompareTo(localVersion) == 0)
+                            {
+                                seletedV = index;
+                            }
+                            index++;
                         }
 
                         node = node.NextSibling;
-                        index++;
                     }
 
                     comboBoxVersions.SelectedIndex = seletedV;

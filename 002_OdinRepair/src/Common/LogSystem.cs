@@ -48,8 +48,10 @@ namespace OdinRepair.Common
                 }
                 finally
                 {
-                    logFileStreamWriter.Close();
-                    logFileStream.Close();
+                    if (logFileStreamWriter != null)
+                        logFileStreamWriter.Close();
+                    if (logFileStream != null)
+                        logFileStream.Close();
                 }
             }
         }
@@ -64,8 +66,9 @@ namespace OdinRepair.Common
                 StreamWriter logFileStreamWriter = null;
                 try
                 {
-                    // Recreates the folder in case it was removed after Init.
-                    OdinRepairGlobal.CreateFileFolder(logFilePath);
+                    // Recreates the folder in case it was removed after Init. Not through
+                    // OdinRepairGlobal.CreateFileFolder, whose failure is logged here again.
+                    Directory.CreateDirectory(Path.GetDirectoryName(logFilePath));
                     // OpenOrCreate keeps earlier lines, and the seek below makes each message
                     // append.
                     logFileStream = new FileStream(logFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Write);
@@ -75,8 +78,10 @@ namespace OdinRepair.Common
                 }
                 finally
                 {
-                    logFileStreamWriter.Close();
-                    logFileStream.Close();
+                    if (logFileStreamWriter != null)
+                        logFileStreamWriter.Close();
+                    if (logFileStream != null)
+                        logFileStream.Close();
                 }
             }
         }

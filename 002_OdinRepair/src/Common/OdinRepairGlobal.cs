@@ -162,6 +162,7 @@ namespace OdinRepair.Common
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             byte[] buffer = File.ReadAllBytes(filename);
             byte[] result = md5.ComputeHash(buffer);
+            md5.Dispose();
             string fileMd5 = BitConverter.ToString(result).Replace("-", "");
             return fileMd5;
         }

@@ -76,10 +76,11 @@ namespace OdinRepair.Download
                         //下载未超过10次，都进行重新下载
                         else
                         {
-                            OdinRepairGlobal.reDownloadCount++;
+                            // Download threads share the counter, so each increment is atomic.
+                            Interlocked.Increment(ref OdinRepairGlobal.reDownloadCount);
                             LogSystem.LogMessage("下载文件失败! [" + this.sourceFileName + "]");
-                            // Waits only about a millisecond between retries.
-                            Thread.Sleep(1);
+                            // A second between retries lets a passing network fault clear.
+                            Thread.Sleep(1000);
                             continue;
                         }
                     }
