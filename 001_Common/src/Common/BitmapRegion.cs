@@ -84,24 +84,24 @@ namespace Common
                 xStart = 0;
 
                 // 扫描像素，首先找到一个非背景的
-                for (int xAsix = 0; xAsix < bitmap.Width; xAsix++)
+                for (int xAxis = 0; xAxis < bitmap.Width; xAxis++)
                 {
                     // Color equality compares the full ARGB value, so a pixel that differs from
                     // the mask only in alpha is kept.
-                    if (bitmap.GetPixel(xAsix, yAxis) == mask)
+                    if (bitmap.GetPixel(xAxis, yAxis) == mask)
                     {
                         continue;
                     }
                     else
                     {
-                        xStart = xAsix;
+                        xStart = xAxis;
 
                         // 找到一个非背景的，下面找到背景并保存下来
-                        int xEnd = xAsix;
+                        int xEnd = xAxis;
 
                         // 向后扫描是否还有非背景的，没有就直接跳过循环了，加快速度
                         int i;
-                        for (i = xAsix; i < bitmap.Width; i++)
+                        for (i = xAxis; i < bitmap.Width; i++)
                         {
                             if (bitmap.GetPixel(i, yAxis) == mask)
                             {
@@ -110,7 +110,7 @@ namespace Common
                         }
                         
                         // xEnd is exclusive. For the row mask,A,A,mask the run is x=1, width 2.
-                        // Each run becomes a 1-pixel-high rectangle. Setting xAsix to xEnd lets
+                        // Each run becomes a 1-pixel-high rectangle. Setting xAxis to xEnd lets
                         // the loop increment skip the mask pixel that ended the run.
                         xEnd = i;
 
@@ -119,7 +119,7 @@ namespace Common
                             xStart, yAxis, xEnd - xStart, 1));
 
                         // 更改坐标轴
-                        xAsix = xEnd;
+                        xAxis = xEnd;
                     }
                 }    
             }

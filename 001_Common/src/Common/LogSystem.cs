@@ -24,10 +24,10 @@ namespace Common
         public static bool Init(string path)
         {
             logFilePath = path + "\\tmpMP\\Log\\OdinManualPatch.log";
-            string path0 = Path.GetDirectoryName(logFilePath);
-            if (!Directory.Exists(path0))
+            string folder = Path.GetDirectoryName(logFilePath);
+            if (!Directory.Exists(folder))
             {
-                Directory.CreateDirectory(path0);
+                Directory.CreateDirectory(folder);
             }
             return true;
         }
