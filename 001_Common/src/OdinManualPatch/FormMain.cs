@@ -448,7 +448,7 @@ namespace OdinManualPatch
                 this.patchVersion = br.ReadString();
                 this.prevVersion = patchVersion.Substring(0, patchVersion.IndexOf('-'));
                 this.nextVersion = patchVersion.Substring(patchVersion.IndexOf('-') + 1);
-                int unkonw = br.ReadInt32();
+                int fileCount = br.ReadInt32();
                 long FileListOffset = br.ReadInt64();
                 br.ReadBoolean();
                 long PiOffset = br.ReadInt64();
@@ -477,7 +477,7 @@ namespace OdinManualPatch
 
                 byte[] dataBuffer = new byte[DATA_BUFFER_SIZE];
 
-                for (int i = 0; i < unkonw; i++)
+                for (int i = 0; i < fileCount; i++)
                 {
                     string fileName = br.ReadString();                  //读取文件名
                     long FileLength = br.ReadInt64();                  //读取文件长度
@@ -557,7 +557,7 @@ namespace OdinManualPatch
                     this.Text = patchVersion;
                     this.prevVersion = patchVersion.Substring(0, patchVersion.IndexOf('-'));
                     this.nextVersion = patchVersion.Substring(patchVersion.IndexOf('-') + 1);
-                    int unkonw = br.ReadInt32();
+                    int fileCount = br.ReadInt32();
                     long FileListOffset = br.ReadInt64();
 
                     bool isPi = br.ReadBoolean();
@@ -943,8 +943,8 @@ namespace OdinManualPatch
                                         if (sub.aDirtySects.Count > 0 ||
                                             pkgInfo.dirtyRange.iByteBgn < 0 ||
                                             pkgInfo.dirtyRange.iByteEnd < 0 ||
-                                            ((sub.nOffset + sub.nBytes) >= (int)pkgInfo.dirtyRange.iByteBgn &&
-                                                    sub.nOffset < (int)pkgInfo.dirtyRange.iByteEnd))
+                                            ((sub.nOffset + sub.nBytes) >= pkgInfo.dirtyRange.iByteBgn &&
+                                                    sub.nOffset < pkgInfo.dirtyRange.iByteEnd))
                                         {
                                             if (oldBr != null && sub.nOffsetOld >= 0 && sub.nBytesOld > 0)
                                             {
@@ -1009,12 +1009,10 @@ namespace OdinManualPatch
                 return null;
             }
 
-            int bflag = (int)ior.ReadInt32();
+            int bflag = ior.ReadInt32();
             string strName = ior.ReadString();
 
             string strTruName = System.IO.Path.GetFileNameWithoutExtension(strUps);
-
-            string strFullPath = System.IO.Path.GetFullPath(strUps);
 
             long nLength = ior.ReadInt64();
             int nDirtyBgn = ior.ReadInt32();
@@ -1030,7 +1028,7 @@ namespace OdinManualPatch
 
             //object_count
 
-            int nObjCnt = (int)ior.ReadInt32();
+            int nObjCnt = ior.ReadInt32();
             if (!pk.IsDeleted())
             {
                 for (int i = 0; i < nObjCnt; i++)
@@ -1038,29 +1036,29 @@ namespace OdinManualPatch
                     sUpkObjInfo obj = new sUpkObjInfo();
                     obj.strName = ior.ReadString();
 
-                    int flags = (int)ior.ReadInt32();
-                    int ClassIndex = (int)ior.ReadInt32();
-                    int nSubObjCnt = (int)ior.ReadInt32();
+                    int flags = ior.ReadInt32();
+                    int ClassIndex = ior.ReadInt32();
+                    int nSubObjCnt = ior.ReadInt32();
                     if (nSubObjCnt > 0)
                     {
                         for (int j = 0; j < nSubObjCnt; j++)
                         {
                             sUpkSubObjInfo sub = new sUpkSubObjInfo();
-                            sub.nVersion = (int)ior.ReadInt32();
+                            sub.nVersion = ior.ReadInt32();
                             sub.strName = ior.ReadString();
-                            sub.nOffset = (int)ior.ReadInt32();
-                            sub.nBytes = (int)ior.ReadInt32();
-                            sub.nOffsetOld = (int)ior.ReadInt32();
-                            sub.nBytesOld = (int)ior.ReadInt32();
+                            sub.nOffset = ior.ReadInt32();
+                            sub.nBytes = ior.ReadInt32();
+                            sub.nOffsetOld = ior.ReadInt32();
+                            sub.nBytesOld = ior.ReadInt32();
                             //读取子对象数据.
                             if (sub.nBytes > 0)
                             {
-                                int nSectCnt = (int)ior.ReadInt32();
+                                int nSectCnt = ior.ReadInt32();
                                 for (int n = 0; n < nSectCnt; n++)
                                 {
                                     sSectObjData dat = new sSectObjData(0);
-                                    dat.nOffset = (int)ior.ReadInt32();
-                                    int nDataLen = (int)ior.ReadInt32();
+                                    dat.nOffset = ior.ReadInt32();
+                                    int nDataLen = ior.ReadInt32();
                                     if (nDataLen > 0)
                                     {
                                         dat.pData = ior.ReadBytes(nDataLen);
@@ -1219,8 +1217,7 @@ namespace OdinManualPatch
                 string patchFile = Common.OMPCommon.ValidatePath(OMPCommon.RootPath) + fileName;
                 if (File.Exists(patchFile))
                 {
-                    string SrcDiskPath = this.installPath;
-                    string desFile = Common.OMPCommon.ValidatePath(SrcDiskPath) + fileName;
+                    string desFile = Common.OMPCommon.ValidatePath(this.installPath) + fileName;
 
                     if (desFile.ToUpper().CompareTo(patchFile.ToUpper()) == 0)
                     {
@@ -1359,8 +1356,8 @@ namespace OdinManualPatch
             if (Directory.Exists(textBox_GamePath.Text))
             {
                 installPath = textBox_GamePath.Text;
-                String qqq = installPath + "\\bin\\Win32\\Odin.exe";
-                if (!File.Exists(qqq))
+                String gameExe = installPath + "\\bin\\Win32\\Odin.exe";
+                if (!File.Exists(gameExe))
                 {
                     this.label_statusText.ForeColor = Color.Red;
                     this.label_statusText.Text = "所选安装路径无效(没有找到任何游戏相关文件)请选择正确的游戏目录!";

@@ -233,12 +233,12 @@ namespace OdinManualPatch.Controls
             // Only frames 0 and 2 are read; CreateFrames always builds three, so index 2 exists.
             if (!Enabled)
             {
-                frameIndex = 0;
+                frameIndex = FRAME_DISABLED;
             }
             else
             {
 
-                frameIndex = 2;
+                frameIndex = FRAME_NORMAL;
             }
             // Frames can be missing if the handle did not exist when the size or color last
             // changed.
