@@ -111,7 +111,7 @@ public class OdinRepairTests : IDisposable
         Assert.Equal("beta", File.ReadAllText(Path.Combine(game, "sub", "b.txt")));
         Assert.Equal(0, server.Count("1.0.0.1/c.txt"));
         Assert.Equal(1, server.Count("1.0.0.1/a.txt"));
-        Assert.Equal(3, Control<ColorProgressBar.ColorProgressBar>("colorProgressBar_Repairz").Value);
+        Assert.Equal(3, Control<ColorProgressBar.ColorProgressBar>("colorProgressBar_Repair").Value);
         Assert.False(Directory.Exists(Path.Combine(game, "repair")));
         Assert.Equal("1.0.0.1", new IniFile(game + "\\version.xml").IniReadValue("ClientVersion", "Version"));
     }

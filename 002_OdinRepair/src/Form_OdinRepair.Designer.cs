@@ -14,7 +14,7 @@ namespace OdinRepair
             this.label_repairVersion = new System.Windows.Forms.Label();
             this.comboBoxVersions = new System.Windows.Forms.ComboBox();
             this.checkBoxSelectVersionEnable = new global::OdinRepair.Common.Controls.CSTCheckBox(this.components);
-            this.colorProgressBar_Repairz = new global::ColorProgressBar.ColorProgressBar();
+            this.colorProgressBar_Repair = new global::ColorProgressBar.ColorProgressBar();
             this.cstButton_Repair = new global::OdinManualPatch.Controls.CSTButton();
             this.cstButtonCancel = new global::OdinManualPatch.Controls.CSTButton();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox_Logo)).BeginInit();
@@ -85,22 +85,22 @@ namespace OdinRepair
             this.checkBoxSelectVersionEnable.UseVisualStyleBackColor = false;
             this.checkBoxSelectVersionEnable.CheckedChanged += new System.EventHandler(this.checkBoxSelectVersionEnable_CheckedChanged);
             // 
-            // colorProgressBar_Repairz
+            // colorProgressBar_Repair
             // 
-            this.colorProgressBar_Repairz.BackColor = System.Drawing.Color.FromArgb(64, 64, 64);
-            this.colorProgressBar_Repairz.BarColor = System.Drawing.Color.Gold;
-            this.colorProgressBar_Repairz.BorderColor = System.Drawing.Color.Black;
-            this.colorProgressBar_Repairz.FillStyle = ColorProgressBar.ColorProgressBar.FillStyles.Solid;
-            this.colorProgressBar_Repairz.LinearBrushColorHight = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(156)))), ((int)(((byte)(0)))));
-            this.colorProgressBar_Repairz.LinearBrushColorLower = System.Drawing.Color.FromArgb(((int)(((byte)(168)))), ((int)(((byte)(107)))), ((int)(((byte)(0)))));
-            this.colorProgressBar_Repairz.Location = new System.Drawing.Point(27, 167);
-            this.colorProgressBar_Repairz.Maximum = 100;
-            this.colorProgressBar_Repairz.Minimum = 0;
-            this.colorProgressBar_Repairz.Name = "colorProgressBar_Repairz";
-            this.colorProgressBar_Repairz.Size = new System.Drawing.Size(345, 17);
-            this.colorProgressBar_Repairz.Step = 10;
-            this.colorProgressBar_Repairz.TabIndex = 7;
-            this.colorProgressBar_Repairz.Value = 0;
+            this.colorProgressBar_Repair.BackColor = System.Drawing.Color.FromArgb(64, 64, 64);
+            this.colorProgressBar_Repair.BarColor = System.Drawing.Color.Gold;
+            this.colorProgressBar_Repair.BorderColor = System.Drawing.Color.Black;
+            this.colorProgressBar_Repair.FillStyle = ColorProgressBar.ColorProgressBar.FillStyles.Solid;
+            this.colorProgressBar_Repair.LinearBrushColorHight = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(156)))), ((int)(((byte)(0)))));
+            this.colorProgressBar_Repair.LinearBrushColorLower = System.Drawing.Color.FromArgb(((int)(((byte)(168)))), ((int)(((byte)(107)))), ((int)(((byte)(0)))));
+            this.colorProgressBar_Repair.Location = new System.Drawing.Point(27, 167);
+            this.colorProgressBar_Repair.Maximum = 100;
+            this.colorProgressBar_Repair.Minimum = 0;
+            this.colorProgressBar_Repair.Name = "colorProgressBar_Repair";
+            this.colorProgressBar_Repair.Size = new System.Drawing.Size(345, 17);
+            this.colorProgressBar_Repair.Step = 10;
+            this.colorProgressBar_Repair.TabIndex = 7;
+            this.colorProgressBar_Repair.Value = 0;
             // 
             // cstButton_Repair
             // 
@@ -143,7 +143,7 @@ namespace OdinRepair
             this.Controls.Add(this.checkBoxSelectVersionEnable);
             this.Controls.Add(this.comboBoxVersions);
             this.Controls.Add(this.label_repairVersion);
-            this.Controls.Add(this.colorProgressBar_Repairz);
+            this.Controls.Add(this.colorProgressBar_Repair);
             this.Controls.Add(this.cstButton_Repair);
             this.Controls.Add(this.cstButtonCancel);
             this.Controls.Add(this.label_RepairText);
@@ -169,7 +169,7 @@ namespace OdinRepair
         private System.Windows.Forms.Label label_RepairText;
         private global::OdinManualPatch.Controls.CSTButton cstButtonCancel;
         private global::OdinManualPatch.Controls.CSTButton cstButton_Repair;
-        private global::ColorProgressBar.ColorProgressBar colorProgressBar_Repairz;
+        private global::ColorProgressBar.ColorProgressBar colorProgressBar_Repair;
         private System.Windows.Forms.Label label_repairVersion;
         private System.Windows.Forms.ComboBox comboBoxVersions;
         private global::OdinRepair.Common.Controls.CSTCheckBox checkBoxSelectVersionEnable;

@@ -132,7 +132,7 @@ namespace OdinRepair
                     }
                     currIf.checkDone = true;
 
-                    colorProgressBar_Repairz.Value += 1;
+                    colorProgressBar_Repair.Value += 1;
 
                     WaitEvent.Set();
                 }
@@ -284,9 +284,9 @@ namespace OdinRepair
                     br.ReadString();
                     int nFileCount = br.ReadInt32();
 
-                    colorProgressBar_Repairz.Minimum = 0;
-                    colorProgressBar_Repairz.Maximum = nFileCount;
-                    colorProgressBar_Repairz.Value = 0;
+                    colorProgressBar_Repair.Minimum = 0;
+                    colorProgressBar_Repair.Maximum = nFileCount;
+                    colorProgressBar_Repair.Value = 0;
                     // Entries of an earlier repair are marked done, so each repair starts afresh.
                     arrayHtblFileInfos.Clear();
 
@@ -449,7 +449,7 @@ namespace OdinRepair
             VersionList_downloader.DownloadFile(versionListURI + "/" + "Description.xml", versionListLocal, -1);
 
             cstButton_Repair.Enabled = true;
-            colorProgressBar_Repairz.Value = 0;
+            colorProgressBar_Repair.Value = 0;
         }
 
         private void VersionList_downloader_EvnDownloadFinished(int iFileID)
@@ -472,7 +472,7 @@ namespace OdinRepair
                     XmlNode node = doc.DocumentElement.FirstChild;
 
                     int index = 0;
-                    int seletedV = -1;
+                    int selectedIndex = -1;
                     while (node != null)
                     {
                         // Only Version elements fill the list, so only they count for the index.
@@ -483,7 +483,7 @@ namespace OdinRepair
 
                             if (ver.CompareTo(localVersion) == 0)
                             {
-                                seletedV = index;
+                                selectedIndex = index;
                             }
                             index++;
                         }
@@ -491,8 +491,8 @@ namespace OdinRepair
                         node = node.NextSibling;
                     }
 
-                    comboBoxVersions.SelectedIndex = seletedV;
-                    if (seletedV == -1)
+                    comboBoxVersions.SelectedIndex = selectedIndex;
+                    if (selectedIndex == -1)
                     {
                         cstButton_Repair.Enabled = false;
                         label_RepairText.ForeColor = Color.Red;
@@ -534,12 +534,12 @@ namespace OdinRepair
                     string path = string.Empty;
                     currIf = null;
 
-                    IDictionaryEnumerator key = arrayHtblFileInfos.GetEnumerator();
+                    IDictionaryEnumerator enumerator = arrayHtblFileInfos.GetEnumerator();
                     FileVerInfo info;
-                    while (key.MoveNext())
+                    while (enumerator.MoveNext())
                     {
-                        path = key.Key as string;
-                        info = key.Value as FileVerInfo;
+                        path = enumerator.Key as string;
+                        info = enumerator.Value as FileVerInfo;
                         if (!info.checkDone)
                         {
                             currIf = info;
@@ -613,7 +613,7 @@ namespace OdinRepair
                     }
                     else
                     {
-                        RunOnFormThread(() => colorProgressBar_Repairz.Value += 1);
+                        RunOnFormThread(() => colorProgressBar_Repair.Value += 1);
                         currIf.checkDone = true;
                     }
                 }

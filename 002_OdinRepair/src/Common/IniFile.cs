@@ -47,7 +47,7 @@ namespace OdinRepair.Common
             // Values longer than 254 characters are cut off, and a missing key yields an empty
             // string.
             StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(section, key, "", temp, 255, this.Path);
+            GetPrivateProfileString(section, key, "", temp, 255, this.Path);
             return temp.ToString();
 
         }

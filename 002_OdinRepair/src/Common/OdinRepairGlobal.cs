@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Collections.Generic;
 using System.Text;
 
 using System.Security.Cryptography;
@@ -135,9 +134,7 @@ namespace OdinRepair.Common
             {
                 // Every file is reset to normal attributes before the recursive delete, because
                 // read-only files make Directory.Delete throw.
-                String[] Files = Directory.GetFiles(strPath, "*", SearchOption.AllDirectories);
-                List<string> fs = new List<string>(Files);
-                foreach (String file in fs)
+                foreach (String file in Directory.GetFiles(strPath, "*", SearchOption.AllDirectories))
                 {
                     File.SetAttributes(file, FileAttributes.Normal);
                     File.Delete(file);
