@@ -405,8 +405,8 @@ namespace OdinManualPatch
         }
 
         /// <summary>
-        /// Runs the call on the form's thread and waits for it. Once the form is closed the call is
-        /// dropped and the install goes on.
+        /// Runs the call on the form's thread and waits for it. Once the form's window is gone (closing
+        /// or disposed) the call is dropped and the install goes on.
         /// </summary>
         private void OnFormThread(MethodInvoker call)
         {
@@ -414,7 +414,7 @@ namespace OdinManualPatch
             {
                 Invoke(call);
             }
-            catch (InvalidOperationException) when (IsDisposed)
+            catch (InvalidOperationException) when (IsDisposed || !IsHandleCreated)
             {
             }
         }

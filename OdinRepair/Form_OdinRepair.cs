@@ -195,8 +195,8 @@ namespace OdinRepair
         }
 
         /// <summary>
-        /// Runs the call on the form's thread and waits for it. Once the form is closed the call is
-        /// dropped, and the repair thread is let go so that it stops.
+        /// Runs the call on the form's thread and waits for it. Once the form's window is gone (closing
+        /// or disposed) the call is dropped, and the repair thread is let go so that it stops.
         /// </summary>
         private void RunOnFormThread(OdinRepairGlobal.Del call)
         {
@@ -204,7 +204,7 @@ namespace OdinRepair
             {
                 Invoke(call);
             }
-            catch (InvalidOperationException) when (IsDisposed)
+            catch (InvalidOperationException) when (IsDisposed || !IsHandleCreated)
             {
                 appQuit = true;
                 WaitEvent.Set();

@@ -295,4 +295,11 @@ public class OdinManualPatchTests : IDisposable
         Control<Button>("cstButton_Cancel").PerformClick();
         Assert.True(form.IsDisposed);
     }
+
+    [Fact]
+    public void Cancel_ACallFromTheInstallThreadAfterTheWindowIsGone_IsDropped()
+    {
+        Start("1.0.0.1");
+        Assert.Null(Ui.CallAfterTheWindowIsGone(form, "InstallUpdate", 1));
+    }
 }

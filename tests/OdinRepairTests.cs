@@ -205,4 +205,12 @@ public class OdinRepairTests : IDisposable
         Control<Button>("cstButtonCancel").PerformClick();
         Assert.True(form.IsDisposed);
     }
+
+    [Fact]
+    public void Cancel_ACallFromTheRepairThreadAfterTheWindowIsGone_IsDropped()
+    {
+        Start("1.0.0.1");
+        Assert.Null(Ui.CallAfterTheWindowIsGone(form, "SetCurrentStatusText", "x"));
+        Assert.True(Ui.Get<bool>(form, "appQuit"));
+    }
 }

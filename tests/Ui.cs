@@ -104,4 +104,22 @@ static class Ui
         File.WriteAllText(file, text);
         return file;
     }
+
+    /// <summary>
+    /// Destroys the form's window without disposing it, as closing the form does first, then calls
+    /// its private method from another thread, as a worker does; returns what the call threw.
+    /// </summary>
+    public static Exception CallAfterTheWindowIsGone(Form form, string method, params object[] args)
+    {
+        typeof(Control).GetMethod("DestroyHandle", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+        Exception thrown = null;
+        Thread worker = new Thread(() =>
+        {
+            try { form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args); }
+            catch (Exception e) { thrown = e; }
+        });
+        worker.Start();
+        worker.Join();
+        return thrown;
+    }
 }
